@@ -1,0 +1,9 @@
+namespace GalriTor.UltimateUploader
+{
+    public enum AvailableViews
+    {
+        Grid,
+        Thumbnails,
+        Both
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalriTor.UltimateUploader
+{
+    public enum ChunkModes
+    {
+        Auto,
+        Manual
+    }
+}

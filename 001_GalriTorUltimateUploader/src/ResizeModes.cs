@@ -1,0 +1,10 @@
+namespace GalriTor.UltimateUploader
+{
+    public enum ResizeModes
+    {
+        Fit,
+        FitByWidth,
+        FitByHeight,
+        Stretch
+    }
+}
