@@ -10,6 +10,8 @@ using System.Drawing;
 using System.Web.UI.Design;
 using System.Reflection;
 
+[assembly: WebResource("GalriTor.UltimateUploader.Extra.Scripts.UploaderInit.js", "text/javascript")]
+
 namespace GalriTor.UltimateUploader
 {
     #region Controls
