@@ -10,7 +10,7 @@ mkdir -p "$RUN/site"
 cp -r "$SITE/Default.aspx" "$SITE/Web.config" "$SITE/bin" "$SITE/Scripts" "$RUN/site/"
 [ -d "$SITE/Images" ] && cp -r "$SITE/Images" "$RUN/site/"
 mkdir -p "$RUN/site/Uploads"
-cp -r "$ROOT/tests/fixtures" "$RUN/site/fixtures"
+[ -d "$ROOT/tests/fixtures" ] && cp -r "$ROOT/tests/fixtures" "$RUN/site/fixtures"
 PORT="$(free_port)"
 trap 'stop_host; rm -rf "$RUN"' EXIT
 serve "$RUN/site" "$PORT" "$RUN/host"
