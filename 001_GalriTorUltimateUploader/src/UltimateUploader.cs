@@ -2020,7 +2020,7 @@ namespace GalriTor.UltimateUploader
                 ".MainTable\n{{ background:transparent; width:{0}px; height:{1}px; }}\n" +
                 ".MainTable td\n{{ height:10px; }}\n" +
                 ".MainTable td tr, .MainTable td th {{ padding: 0; }}",
-                height, width
+                width, height
                 ));
             // val holds the default and then the current value, val1 the object passed on for
             // output, and copy says whether the generic entry is appended at all.
@@ -2109,7 +2109,7 @@ namespace GalriTor.UltimateUploader
                             // property name. The entries follow the fixed MainTable rules in the
                             // same style block.
                             if (copy)
-                                css.AppendFormat(";s=." + prop.Name + "{{0}}", val1);
+                                css.AppendFormat(";s=." + prop.Name + "{{{0}}}", val1);
                         }
                 }
                 catch (Exception)
