@@ -1,1 +1,534 @@
-// placeholder
+/*
+ * UploaderInit.js: the client side of UltimateUploader.
+ * Render includes this file once per control and starts each control with $('#<ID>').uploader({...callbacks...}).
+ * The control's settings come from the ";s=" entries of the <style> block inside <ID>_dropZoneDiv; the files go to
+ * UploadHandler in chunks (see UploadHandler.ProcessRequest for the query string it reads).
+ */
+(function ($) {
+    // Included once per control: a second load keeps the first definition and the uploads it runs.
+    if ($.fn.uploader) {
+        return;
+    }
+
+    // What each property's getter returns when unset: a setting with no entry in the style block has this value.
+    var DEFAULTS = {
+        UploadHandler: 'Upload.ashx', FileTypesFilter: '', ChunkSize: 65536, MaxChunkSize: 2097152,
+        ChunkMultipart: false, FormName: '', PostFieldsFile: '', PostFieldsFileId: '', PostFieldsFileSize: '',
+        CustomPostFields: '', PostFieldsFilesCount: '', PostFieldsFileIndex: '',
+        MaxFileSize: 0, MinFilesCount: 0, MaxFilesCount: 0, ConcurrentUploads: 1, ChunkMode: 'Auto',
+        HelpUrl: '', Tag: '', ExistenceBehavior: 'Resume', DisplayErrorMessages: false,
+        ShowUploadButton: true, ShowCancelButton: true, ShowHelpButton: false,
+        UploadButtonVisible: true, PauseButtonVisible: true, CancelButtonVisible: true, HelpButtonVisible: false,
+        AddButtonVisible: true, RemoveButtonVisible: true, AllowFileComments: true,
+        SizeColumnVisible: true, ProgressColumnVisible: true,
+        AddButtonIcon: '/Images/add.png', RemoveButtonIcon: '/Images/remove.png', CancelButtonIcon: '/Images/cancel.png',
+        PauseButtonIcon: '/Images/pause.png', UploadButtonIcon: '/Images/upload.png', HelpButtonIcon: '/Images/help.png'
+    };
+
+    // The widget's own texts, by name.
+    var TEXTS = {
+        Add: 'Add', Remove: 'Remove', Cancel: 'Cancel', Pause: 'Pause', Upload: 'Upload', Help: 'Help',
+        Name: 'Name', Size: 'Size', Progress: 'Progress', Comment: 'Comment',
+        Done: 'Done', Paused: 'Paused', Cancelled: 'Cancelled', Failed: 'Failed',
+        FileType: 'The file {0} is not of an allowed type.',
+        FileSize: 'The file {0} is larger than {1} bytes.',
+        MaxFiles: 'No more than {0} files can be added.',
+        MinFiles: 'At least {0} files are needed for an upload.',
+        NoFolder: 'The server has no folder to save {0} in.',
+        AskResume: 'Part of {0} is already on the server. OK goes on from there, Cancel starts it over.'
+    };
+
+    // Each toolbar button: the name in its id, and the method a click calls.
+    var BUTTONS = { Add: 'choose', Remove: 'remove', Cancel: 'cancel', Pause: 'pause', Upload: 'start', Help: 'help' };
+
+    // Chunk sizes in Auto mode: a chunk faster than FAST_MS doubles the next one, a failed one halves it down to
+    // MIN_CHUNK, and a chunk that fails at MIN_CHUNK fails its file.
+    var FAST_MS = 1000, MIN_CHUNK = 1024;
+
+    var CSS = '.uuList { width:100%; border-collapse:collapse; } .uuList th, .uuList td { text-align:left; padding:1px 4px; }' +
+        ' .uuSelected { background:#cce0ff; } .uuButton { cursor:pointer; margin-right:6px; }' +
+        ' .uuButton img { vertical-align:middle; margin-right:2px; } .UploaderMainFrame { overflow:auto; border:1px solid #999; }';
+
+    function format(text) {
+        var args = arguments;
+        return text.replace(/\{(\d)\}/g, function (m, i) { return args[+i + 1]; });
+    }
+
+    function readSettings(id) {
+        var s = $.extend({}, DEFAULTS), font = [];
+        var text = $('#' + id + '_dropZoneDiv style').first().text();
+        $.each(text.split(';s=').slice(1), function (i, entry) {
+            var m = /^\.(\w+)\{([\s\S]*)\}\s*$/.exec(entry), d;
+            if (!m) {
+                font.push($.trim(entry));
+                return;
+            }
+            d = DEFAULTS[m[1]];
+            s[m[1]] = typeof d === 'boolean' ? m[2] === 'True' : typeof d === 'number' ? parseFloat(m[2]) : m[2];
+        });
+        s.font = font.join(';');
+        return s;
+    }
+
+    // "*.jpg;*.png" gives ['.jpg', '.png']; an empty filter or "*.*" gives [] (every type).
+    function filterTypes(filter) {
+        var types = [];
+        $.each((filter || '').split(/[;,|]/), function (i, f) {
+            f = $.trim(f).toLowerCase().replace(/^\*/, '');
+            if (f === '.*' || f === '*') {
+                types = null;
+                return false;
+            }
+            if (f) {
+                types.push(f.charAt(0) === '.' ? f : '.' + f);
+            }
+        });
+        return types || [];
+    }
+
+    function extension(name) {
+        var dot = name.lastIndexOf('.');
+        return dot < 0 ? '' : name.substring(dot).toLowerCase();
+    }
+
+    // The same file on the same control gets the same id, so a later try finds its stored part.
+    function clientId(id, file) {
+        var text = id + '|' + file.name + '|' + file.size + '|' + (file.lastModified || ''), h = 5381, i;
+        for (i = 0; i < text.length; i++) {
+            h = ((h * 33) ^ text.charCodeAt(i)) >>> 0;
+        }
+        return 'u' + h.toString(16) + '_';
+    }
+
+    function sizeText(bytes) {
+        if (bytes < 1024) {
+            return bytes + ' B';
+        }
+        return bytes < 1048576 ? (bytes / 1024).toFixed(1) + ' KB' : (bytes / 1048576).toFixed(1) + ' MB';
+    }
+
+    function Uploader(id, options) {
+        var up = this;
+        this.id = id;
+        this.options = options || {};
+        this.settings = readSettings(id);
+        this.texts = $.extend({}, TEXTS);
+        this.items = [];
+        this.run = [];
+        this.running = 0;
+        this.paused = false;
+        this.zone = $('#' + id + '_dropZoneDiv');
+        this.frame = $('#' + id + '_frameDiv');
+        window[id + '_frameDiv_Down'] = function (e) { up.frameDown(e); };
+        window[id + '_frameDiv_Up'] = function (e) { up.frameUp(e); };
+        this.build();
+    }
+
+    Uploader.prototype.build = function () {
+        var up = this, s = this.settings, types = filterTypes(s.FileTypesFilter);
+        this.input = $('<input type="file" multiple="multiple" style="display:none" />')
+            .attr('id', this.id + '_fileInput').attr('accept', types.join(','))
+            .change(function () {
+                up.add(this.files);
+                this.value = '';
+            })
+            .appendTo(this.zone);
+        this.zone.bind('dragenter dragover', function (e) {
+            e.preventDefault();
+        }).bind('drop', function (e) {
+            e.preventDefault();
+            up.add(e.originalEvent.dataTransfer.files);
+        });
+        this.frame.width(this.zone.width() - 30).height(Math.max(this.zone.height() - 50, 60));
+        this.buildButtons();
+        this.render();
+    };
+
+    Uploader.prototype.buildButtons = function () {
+        var up = this, s = this.settings;
+        $.each(BUTTONS, function (name, method) {
+            $('#' + up.id + '_btn' + name).empty().addClass('uuButton')
+                .append($('<img alt="" />').attr('src', s[name + 'ButtonIcon']), $('<span></span>').text(up.texts[name]))
+                .toggle(up.visible(name))
+                .unbind('click').click(function () { up[method](); });
+        });
+    };
+
+    Uploader.prototype.visible = function (name) {
+        var s = this.settings;
+        switch (name) {
+            case 'Upload': return s.UploadButtonVisible && s.ShowUploadButton;
+            case 'Cancel': return s.CancelButtonVisible && s.ShowCancelButton;
+            case 'Help': return s.HelpButtonVisible || s.ShowHelpButton;
+            default: return s[name + 'ButtonVisible'];
+        }
+    };
+
+    Uploader.prototype.fire = function (name) {
+        var f = this.options[name];
+        if ($.isFunction(f)) {
+            f.apply(this, Array.prototype.slice.call(arguments, 1));
+        }
+    };
+
+    Uploader.prototype.error = function (message, item) {
+        this.fire('onError', message, item);
+        if (this.settings.DisplayErrorMessages) {
+            alert(message);
+        }
+    };
+
+    // The list of files in the frame.
+    Uploader.prototype.render = function () {
+        var up = this, s = this.settings, t = this.texts, table = $('<table class="uuList"></table>');
+        var head = $('<tr></tr>').append($('<th></th>').text(t.Name));
+        if (s.SizeColumnVisible) {
+            head.append($('<th></th>').text(t.Size));
+        }
+        if (s.ProgressColumnVisible) {
+            head.append($('<th></th>').text(t.Progress));
+        }
+        if (s.AllowFileComments) {
+            head.append($('<th></th>').text(t.Comment));
+        }
+        table.append(head);
+        $.each(this.items, function (i, item) {
+            table.append(up.row(item));
+        });
+        this.frame.empty().append(this.items.length ? table : null);
+    };
+
+    Uploader.prototype.row = function (item) {
+        var s = this.settings;
+        var row = item.row = $('<tr class="uuRow"></tr>').data('item', item).toggleClass('uuSelected', !!item.selected);
+        row.append($('<td></td>').text(item.name));
+        if (s.SizeColumnVisible) {
+            row.append($('<td></td>').text(sizeText(item.file.size)));
+        }
+        if (s.ProgressColumnVisible) {
+            row.append('<td class="uuProgress"></td>');
+        }
+        if (s.AllowFileComments) {
+            row.append($('<td></td>').append($('<input type="text" class="uuComment" />').val(item.comment)
+                .bind('change keyup', function () { item.comment = this.value; })));
+        }
+        this.progress(item);
+        return row;
+    };
+
+    Uploader.prototype.progress = function (item) {
+        var t = this.texts, total = item.blob.size;
+        var text = { done: t.Done, failed: t.Failed, cancelled: t.Cancelled }[item.state];
+        if (!text && item.state !== 'queued') {
+            text = (total ? Math.floor(item.offset * 100 / total) : 0) + '%' + (item.halted ? ' ' + t.Paused : '');
+        }
+        item.row.find('.uuProgress').text(text || '');
+    };
+
+    Uploader.prototype.frameDown = function (e) {
+        this.downOn = e.target;
+    };
+
+    // A click on a file's row selects it (Ctrl toggles), a click on the frame's empty part opens the chooser.
+    Uploader.prototype.frameUp = function (e) {
+        var target = $(e.target), row = target.closest('tr.uuRow'), item;
+        if (target.is('input') || e.target !== this.downOn) {
+            return;
+        }
+        if (row.length) {
+            item = row.data('item');
+            if (!(e.ctrlKey || e.metaKey)) {
+                $.each(this.items, function (i, it) { it.selected = false; });
+                this.frame.find('tr.uuRow').removeClass('uuSelected');
+            }
+            item.selected = !item.selected;
+            row.toggleClass('uuSelected', item.selected);
+        } else if (!target.closest('tr', this.frame[0]).length) {
+            this.choose();
+        }
+    };
+
+    Uploader.prototype.choose = function () {
+        this.input[0].click();
+    };
+
+    Uploader.prototype.help = function () {
+        if (this.settings.HelpUrl) {
+            window.open(this.settings.HelpUrl, '_blank');
+        }
+    };
+
+    Uploader.prototype.refusal = function (file) {
+        var s = this.settings, t = this.texts, types = filterTypes(s.FileTypesFilter);
+        if (types.length && $.inArray(extension(file.name), types) < 0) {
+            return format(t.FileType, file.name);
+        }
+        if (s.MaxFileSize > 0 && file.size > s.MaxFileSize) {
+            return format(t.FileSize, file.name, s.MaxFileSize);
+        }
+        if (s.MaxFilesCount > 0 && this.items.length >= s.MaxFilesCount) {
+            return format(t.MaxFiles, s.MaxFilesCount);
+        }
+    };
+
+    Uploader.prototype.add = function (files) {
+        var up = this, added = [];
+        $.each(files || [], function (i, file) {
+            var refusal = up.refusal(file);
+            if (refusal) {
+                up.error(refusal);
+                return;
+            }
+            var item = { file: file, blob: file, name: file.name, comment: '', id: clientId(up.id, file), state: 'queued', offset: 0 };
+            up.items.push(item);
+            added.push(item);
+        });
+        if (added.length) {
+            this.render();
+            this.fire('onFilesAdd', added);
+        }
+    };
+
+    Uploader.prototype.remove = function () {
+        var up = this, removed = $.grep(this.items, function (item) { return item.selected; });
+        if (!removed.length) {
+            return;
+        }
+        $.each(removed, function (i, item) {
+            if (item.state === 'uploading' || item.state === 'waiting') {
+                up.stop(item, 'cancelled');
+            }
+        });
+        this.items = $.grep(this.items, function (item) { return !item.selected; });
+        this.render();
+        this.fire('onFilesRemove', removed);
+        this.next();
+    };
+
+    // Upload: resumes a paused upload, else sends every file not yet sent.
+    Uploader.prototype.start = function () {
+        var s = this.settings, waiting;
+        if (this.paused) {
+            return this.resume();
+        }
+        if (this.running) {
+            return;
+        }
+        waiting = $.grep(this.items, function (item) { return item.state !== 'done'; });
+        if (!waiting.length) {
+            return;
+        }
+        if (waiting.length < s.MinFilesCount) {
+            return this.error(format(this.texts.MinFiles, s.MinFilesCount));
+        }
+        $.each(waiting, function (i, item) { item.state = 'waiting'; });
+        this.run = waiting;
+        this.fire('onStart', waiting);
+        this.next();
+    };
+
+    Uploader.prototype.pause = function () {
+        if (this.paused) {
+            return this.resume();
+        }
+        if (this.running) {
+            this.paused = true;
+            this.fire('onPause');
+        }
+    };
+
+    Uploader.prototype.resume = function () {
+        var up = this;
+        this.paused = false;
+        $.each(this.items, function (i, item) {
+            if (item.halted) {
+                item.halted = false;
+                up.send(item);
+            }
+        });
+    };
+
+    Uploader.prototype.cancel = function () {
+        var up = this, stopped = $.grep(this.run, function (item) {
+            return item.state === 'uploading' || item.state === 'waiting';
+        });
+        if (!stopped.length) {
+            return;
+        }
+        this.paused = false;
+        $.each(stopped, function (i, item) {
+            up.stop(item, 'cancelled');
+            up.fire('onFileCancelled', item);
+        });
+        this.run = [];
+        this.fire('onCancel');
+    };
+
+    // Ends one file's upload: state 'done', 'failed' or 'cancelled'.
+    Uploader.prototype.stop = function (item, state) {
+        var xhr = item.xhr;
+        if (item.state === 'uploading') {
+            this.running--;
+        }
+        item.state = state;
+        item.halted = false;
+        item.xhr = null;
+        if (xhr && state !== 'done') {
+            xhr.abort();
+        }
+        this.progress(item);
+    };
+
+    // Starts files until ConcurrentUploads run, and calls onComplete once the run has none left.
+    Uploader.prototype.next = function () {
+        var up = this, waiting;
+        while (this.running < this.settings.ConcurrentUploads) {
+            waiting = $.grep(this.run, function (item) { return item.state === 'waiting'; });
+            if (!waiting.length) {
+                break;
+            }
+            this.running++;
+            waiting[0].state = 'uploading';
+            this.fire('onFileStart', waiting[0]);
+            this.locate(waiting[0], true);
+        }
+        if (!this.running && this.run.length) {
+            waiting = this.run;
+            this.run = [];
+            up.fire('onComplete', waiting);
+        }
+    };
+
+    // Asks the handler for the length already stored and goes on from there; on a file's first try the
+    // ExistenceBehavior decides whether a stored part is kept.
+    Uploader.prototype.locate = function (item, first) {
+        var up = this, s = this.settings;
+        item.chunkSize = item.chunkSize || s.ChunkSize;
+        this.ask(item, { getUploadedFileLength: true }, null, function (reply) {
+            var stored = parseInt(reply, 10);
+            if (stored === -1 || isNaN(stored)) {
+                return up.fail(item, stored === -1 ? format(up.texts.NoFolder, item.name) : reply);
+            }
+            if (stored > item.blob.size || first && s.ExistenceBehavior === 'Overwrite' ||
+                    first && stored > 0 && s.ExistenceBehavior === 'AskUser' && !confirm(format(up.texts.AskResume, item.name))) {
+                stored = 0;
+            }
+            item.offset = stored;
+            item.chunk = stored > 0 ? 1 : 0;
+            if (first && stored > 0) {
+                up.fire('onFileResumed', item, stored);
+            }
+            up.send(item);
+        });
+    };
+
+    // Sends the chunk at item.offset; the reply to the last one ends the file.
+    Uploader.prototype.send = function (item) {
+        var up = this, s = this.settings, end, last, began = new Date().getTime();
+        if (this.paused) {
+            item.halted = true;
+            this.progress(item);
+            return;
+        }
+        end = Math.min(item.offset + (s.ChunkMode === 'Manual' ? s.ChunkSize : item.chunkSize), item.blob.size);
+        last = end >= item.blob.size;
+        this.ask(item, { chunkId: item.chunk, isCompleted: last }, item.blob.slice(item.offset, end), function (reply) {
+            if (last && /^UPLOAD:COMPLETED:/.test(reply)) {
+                item.offset = end;
+                up.stop(item, 'done');
+                up.fire('onFileProgress', item, end, item.blob.size);
+                up.fire('onFileComplete', item, reply);
+                return up.next();
+            }
+            if (last || !/^UPLOAD:(STARTED|CHUNK):/.test(reply)) {
+                return up.fail(item, reply || up.texts.Failed);
+            }
+            item.offset = end;
+            item.chunk++;
+            if (new Date().getTime() - began < FAST_MS) {
+                item.chunkSize = Math.min(item.chunkSize * 2, s.MaxChunkSize);
+            }
+            up.progress(item);
+            up.fire('onFileProgress', item, end, item.blob.size);
+            up.send(item);
+        }, function (message) {
+            if (s.ChunkMode === 'Manual' || item.chunkSize <= MIN_CHUNK) {
+                return up.fail(item, message);
+            }
+            item.chunkSize = Math.max(Math.floor(item.chunkSize / 2), MIN_CHUNK);
+            up.locate(item, false);
+        });
+    };
+
+    Uploader.prototype.fail = function (item, message) {
+        this.stop(item, 'failed');
+        this.error(message, item);
+        this.next();
+    };
+
+    // One request to the handler. The handler URL-decodes fileName, clientId, componentId and customData once
+    // more after the query string is read, so those go encoded twice.
+    Uploader.prototype.ask = function (item, query, chunk, done, failed) {
+        var up = this, s = this.settings, data = chunk, type = 'application/octet-stream', xhr;
+        var q = $.extend({
+            fileName: encodeURIComponent(item.name), clientId: encodeURIComponent(item.id),
+            componentId: encodeURIComponent(item.comment), customData: encodeURIComponent(s.Tag)
+        }, query);
+        if (chunk && s.ChunkMultipart) {
+            q.hasFile = true;
+            data = this.form(item, chunk);
+            type = false;
+        }
+        xhr = item.xhr = $.ajax({
+            url: s.UploadHandler + (s.UploadHandler.indexOf('?') < 0 ? '?' : '&') + $.param(q),
+            type: 'POST', data: data, processData: false, contentType: type, dataType: 'text'
+        }).done(function (reply) {
+            if (item.xhr === xhr) {
+                done($.trim(reply));
+            }
+        }).fail(function (x, status, error) {
+            if (item.xhr === xhr) {
+                (failed || $.proxy(up.fail, up, item))(error || status);
+            }
+        });
+    };
+
+    // The multipart body of a chunk: the fields of FormName's form, CustomPostFields, the named file fields
+    // and the chunk itself.
+    Uploader.prototype.form = function (item, chunk) {
+        var s = this.settings, data = new FormData();
+        if (s.FormName) {
+            $.each($('#' + s.FormName).serializeArray(), function (i, field) { data.append(field.name, field.value); });
+        }
+        $.each(s.CustomPostFields.split('&'), function (i, pair) {
+            var at = pair.indexOf('=');
+            if (pair) {
+                data.append(decodeURIComponent(at < 0 ? pair : pair.substring(0, at)), at < 0 ? '' : decodeURIComponent(pair.substring(at + 1)));
+            }
+        });
+        if (s.PostFieldsFileId) {
+            data.append(s.PostFieldsFileId, item.id);
+        }
+        if (s.PostFieldsFileSize) {
+            data.append(s.PostFieldsFileSize, item.blob.size);
+        }
+        if (s.PostFieldsFilesCount) {
+            data.append(s.PostFieldsFilesCount, this.run.length);
+        }
+        if (s.PostFieldsFileIndex) {
+            data.append(s.PostFieldsFileIndex, $.inArray(item, this.run));
+        }
+        data.append(s.PostFieldsFile || 'file', chunk, item.name);
+        return data;
+    };
+
+    $(function () {
+        $('<style type="text/css"></style>').text(CSS).appendTo('head');
+    });
+
+    // $('#<ID>').uploader(options): no element carries the bare id, so the control's id is taken from the selector.
+    $.fn.uploader = function (options) {
+        new Uploader(this.selector.replace(/^#/, ''), options);
+        return this;
+    };
+})(jQuery);
