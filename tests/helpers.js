@@ -15,14 +15,14 @@ async function send(query, body, headers) {
     return res.text();
 }
 
-async function page() {
+async function page(options) {
     const { chromium } = require('playwright-core');
     const browser = await chromium.launch({
         executablePath: '/usr/bin/chromium',
         args: ['--no-sandbox', '--disable-gpu', '--disable-background-networking', '--disable-component-update',
             '--disable-sync', '--no-first-run']
     });
-    const p = await browser.newPage();
+    const p = await browser.newPage(options);
     p.requests = [];
     p.on('request', r => { if (r.url().includes('Upload.ashx')) p.requests.push(r.url()); });
     p.close = () => browser.close();

@@ -10,20 +10,31 @@
         return;
     }
 
-    // What each property's getter returns when unset: a setting with no entry in the style block has this value.
+    // Render writes an entry only for a value that differs from the property's DefaultValue (or, with none, for a
+    // value that is set): a setting with no entry in the style block has this value.
     var DEFAULTS = {
         UploadHandler: 'Upload.ashx', FileTypesFilter: '', ChunkSize: 65536, MaxChunkSize: 2097152,
         ChunkMultipart: false, FormName: '', PostFieldsFile: '', PostFieldsFileId: '', PostFieldsFileSize: '',
         CustomPostFields: '', PostFieldsFilesCount: '', PostFieldsFileIndex: '',
         MaxFileSize: 0, MinFilesCount: 0, MaxFilesCount: 0, ConcurrentUploads: 1, ChunkMode: 'Auto',
-        HelpUrl: '', Tag: '', ExistenceBehavior: 'Resume', DisplayErrorMessages: false,
+        HelpUrl: '', Tag: '', ExistenceBehavior: 'Resume', DisplayErrorMessages: true,
         ShowUploadButton: true, ShowCancelButton: true, ShowHelpButton: false,
         UploadButtonVisible: true, PauseButtonVisible: true, CancelButtonVisible: true, HelpButtonVisible: false,
         AddButtonVisible: true, RemoveButtonVisible: true, AllowFileComments: true,
         SizeColumnVisible: true, ProgressColumnVisible: true,
         AddButtonIcon: '/Images/add.png', RemoveButtonIcon: '/Images/remove.png', CancelButtonIcon: '/Images/cancel.png',
-        PauseButtonIcon: '/Images/pause.png', UploadButtonIcon: '/Images/upload.png', HelpButtonIcon: '/Images/help.png'
+        PauseButtonIcon: '/Images/pause.png', UploadButtonIcon: '/Images/upload.png', HelpButtonIcon: '/Images/help.png',
+        ResizeImages: false, ImageSize: 0, ImageWidth: 0, ImageHeight: 0, ImageResizeMode: 'Fit',
+        ImageResizeFormat: 'jpeg', JpegQuality: 90, ImagePreserveMetadata: true,
+        UploadThumbnails: false, ThumbnailSize: 0, ThumbnailWidth: 0, ThumbnailHeight: 0, ThumbnailResizeMode: 'Fit',
+        ThumbnailResizeFormat: 'jpeg', ThumbnailPreserveMetadata: true, ThumbNameTemplate: '',
+        OnImagesResizeStart: '', OnImagesResizeProgress: '', OnImagesResizeComplete: '', OnPreviewLoaded: '',
+        AvailableView: 'Both', LanguageAutoDetect: false, LanguageFile: 'Extra/Languages/Language_{0}.xml',
+        BackColor: '', ForeColor: '', ShowBackgroundImage: true, BackgroundImageUrl: '/Images/drop.png', HiddenMode: false
     };
+
+    // The thumbnail's name when ThumbNameTemplate is empty; {0} is the image's name.
+    var THUMB_NAME = 'thumb_{0}';
 
     // The widget's own texts, by name.
     var TEXTS = {
@@ -47,7 +58,10 @@
 
     var CSS = '.uuList { width:100%; border-collapse:collapse; } .uuList th, .uuList td { text-align:left; padding:1px 4px; }' +
         ' .uuSelected { background:#cce0ff; } .uuButton { cursor:pointer; margin-right:6px; }' +
-        ' .uuButton img { vertical-align:middle; margin-right:2px; } .UploaderMainFrame { overflow:auto; border:1px solid #999; }';
+        ' .uuButton img { vertical-align:middle; margin-right:2px; } .UploaderMainFrame { overflow:auto; border:1px solid #999; }' +
+        ' .uuList img { max-width:24px; max-height:24px; vertical-align:middle; margin-right:4px; }' +
+        ' .uuTile { float:left; width:100px; margin:4px; text-align:center; overflow:hidden; }' +
+        ' .uuTile img { display:block; margin:0 auto; max-width:96px; max-height:72px; } .uuTile input { width:90px; }';
 
     function format(text) {
         var args = arguments;
@@ -107,6 +121,66 @@
         return bytes < 1048576 ? (bytes / 1024).toFixed(1) + ' KB' : (bytes / 1048576).toFixed(1) + ' MB';
     }
 
+    // The size of a w x h image drawn into a bw x bh box (a side of 0 is free), or null when it stays as it is:
+    // an image already inside the box is not enlarged.
+    function boxSize(w, h, bw, bh, mode) {
+        var scale;
+        bw = bw || Infinity;
+        bh = bh || Infinity;
+        if (w <= bw && h <= bh) {
+            return null;
+        }
+        switch (mode) {
+            case 'Stretch': return { w: bw === Infinity ? w : bw, h: bh === Infinity ? h : bh };
+            case 'FitByWidth': scale = bw / w; break;
+            case 'FitByHeight': scale = bh / h; break;
+            default: scale = Math.min(bw / w, bh / h);
+        }
+        scale = Math.min(scale, 1);
+        return { w: Math.max(1, Math.round(w * scale)), h: Math.max(1, Math.round(h * scale)) };
+    }
+
+    function readBytes(blob, done) {
+        var reader = new FileReader();
+        reader.onload = function () { done(new Uint8Array(reader.result)); };
+        reader.onerror = function () { done(new Uint8Array(0)); };
+        reader.readAsArrayBuffer(blob);
+    }
+
+    // The EXIF (APP1) segment of a JPEG, or null.
+    function exifSegment(bytes) {
+        var i = 2, length;
+        while (bytes[0] === 0xFF && bytes[1] === 0xD8 && i + 4 < bytes.length && bytes[i] === 0xFF && bytes[i + 1] !== 0xDA) {
+            length = bytes[i + 2] * 256 + bytes[i + 3];
+            if (bytes[i + 1] === 0xE1 && String.fromCharCode(bytes[i + 4], bytes[i + 5], bytes[i + 6], bytes[i + 7]) === 'Exif') {
+                return bytes.subarray(i, i + 2 + length);
+            }
+            i += 2 + length;
+        }
+        return null;
+    }
+
+    // Draws the image into the box and hands on the new blob, or the file itself when it stays as it is.
+    // keepExif puts the original JPEG's EXIF segment right after the new JPEG's start marker.
+    function drawImage(img, file, bw, bh, mode, format, quality, keepExif, done) {
+        var size = boxSize(img.naturalWidth, img.naturalHeight, bw, bh, mode), canvas, type;
+        if (!size) {
+            return done(file);
+        }
+        canvas = $('<canvas></canvas>').attr({ width: size.w, height: size.h })[0];
+        canvas.getContext('2d').drawImage(img, 0, 0, size.w, size.h);
+        type = format === 'png' ? 'image/png' : 'image/jpeg';
+        canvas.toBlob(function (blob) {
+            if (!keepExif || type !== 'image/jpeg') {
+                return done(blob);
+            }
+            readBytes(file, function (bytes) {
+                var exif = exifSegment(bytes);
+                done(exif ? new Blob([blob.slice(0, 2), exif, blob.slice(2)], { type: type }) : blob);
+            });
+        }, type, quality / 100);
+    }
+
     function Uploader(id, options) {
         var up = this;
         this.id = id;
@@ -122,6 +196,7 @@
         window[id + '_frameDiv_Down'] = function (e) { up.frameDown(e); };
         window[id + '_frameDiv_Up'] = function (e) { up.frameUp(e); };
         this.build();
+        this.translate();
     }
 
     Uploader.prototype.build = function () {
@@ -141,7 +216,43 @@
         });
         this.frame.width(this.zone.width() - 30).height(Math.max(this.zone.height() - 50, 60));
         this.buildButtons();
+        this.look();
         this.render();
+    };
+
+    // BackColor, ForeColor and the font entries style the widget; HiddenMode hides its box.
+    Uploader.prototype.look = function () {
+        var s = this.settings;
+        this.zone.css({ backgroundColor: s.BackColor, color: s.ForeColor });
+        if (s.font) {
+            this.zone.attr('style', this.zone.attr('style') + ';' + s.font);
+        }
+        if (s.HiddenMode) {
+            $('#' + this.id + '_upCont').hide();
+        }
+    };
+
+    // LanguageAutoDetect: the texts of LanguageFile for the browser's language replace the English ones.
+    Uploader.prototype.translate = function () {
+        var up = this, s = this.settings, lang = (navigator.language || navigator.userLanguage || 'en').substring(0, 2);
+        if (!s.LanguageAutoDetect) {
+            return;
+        }
+        $.ajax({ url: format(s.LanguageFile, lang.toLowerCase()), dataType: 'xml' }).done(function (xml) {
+            $(xml).find('text').each(function () {
+                up.texts[$(this).attr('name')] = $(this).text();
+            });
+            up.buildButtons();
+            up.render();
+        });
+    };
+
+    // A global function named by a setting (OnImagesResizeStart ...), called when it exists.
+    Uploader.prototype.call = function (name) {
+        var f = window[this.settings[name]];
+        if ($.isFunction(f)) {
+            f.apply(this, Array.prototype.slice.call(arguments, 1));
+        }
     };
 
     Uploader.prototype.buildButtons = function () {
@@ -178,10 +289,19 @@
         }
     };
 
-    // The list of files in the frame.
+    // The list of files in the frame: rows (Grid, Both with a small preview) or tiles (Thumbnails).
     Uploader.prototype.render = function () {
-        var up = this, s = this.settings, t = this.texts, table = $('<table class="uuList"></table>');
+        var up = this, s = this.settings, t = this.texts, table = $('<table class="uuList"></table>'), tiles;
         var head = $('<tr></tr>').append($('<th></th>').text(t.Name));
+        this.frame.css('background', s.ShowBackgroundImage && !this.items.length ?
+            'url("' + s.BackgroundImageUrl + '") no-repeat center' : '');
+        if (s.AvailableView === 'Thumbnails') {
+            tiles = $('<div></div>');
+            $.each(this.items, function (i, item) {
+                tiles.append(up.row(item, true));
+            });
+            return this.frame.empty().append(tiles);
+        }
         if (s.SizeColumnVisible) {
             head.append($('<th></th>').text(t.Size));
         }
@@ -198,22 +318,38 @@
         this.frame.empty().append(this.items.length ? table : null);
     };
 
-    Uploader.prototype.row = function (item) {
-        var s = this.settings;
-        var row = item.row = $('<tr class="uuRow"></tr>').data('item', item).toggleClass('uuSelected', !!item.selected);
-        row.append($('<td></td>').text(item.name));
+    Uploader.prototype.row = function (item, tile) {
+        var s = this.settings, cell = tile ? '<div></div>' : '<td></td>';
+        var row = item.row = $(tile ? '<div class="uuRow uuTile"></div>' : '<tr class="uuRow"></tr>')
+            .data('item', item).toggleClass('uuSelected', !!item.selected);
+        row.append($(cell).text(item.name).prepend(tile || s.AvailableView === 'Both' ? this.preview(item) : null));
         if (s.SizeColumnVisible) {
-            row.append($('<td></td>').text(sizeText(item.file.size)));
+            row.append($(cell).text(sizeText(item.file.size)));
         }
         if (s.ProgressColumnVisible) {
-            row.append('<td class="uuProgress"></td>');
+            row.append($(cell).addClass('uuProgress'));
         }
         if (s.AllowFileComments) {
-            row.append($('<td></td>').append($('<input type="text" class="uuComment" />').val(item.comment)
+            row.append($(cell).append($('<input type="text" class="uuComment" />').val(item.comment)
                 .bind('change keyup', function () { item.comment = this.value; })));
         }
         this.progress(item);
         return row;
+    };
+
+    // An image file's preview; OnPreviewLoaded is called the first time it has loaded.
+    Uploader.prototype.preview = function (item) {
+        var up = this;
+        if (!/^image\//.test(item.file.type)) {
+            return null;
+        }
+        item.url = item.url || URL.createObjectURL(item.file);
+        return $('<img alt="" />').load(function () {
+            if (!item.previewed) {
+                item.previewed = true;
+                up.call('OnPreviewLoaded', item, this);
+            }
+        }).attr('src', item.url);
     };
 
     Uploader.prototype.progress = function (item) {
@@ -222,7 +358,7 @@
         if (!text && item.state !== 'queued') {
             text = (total ? Math.floor(item.offset * 100 / total) : 0) + '%' + (item.halted ? ' ' + t.Paused : '');
         }
-        item.row.find('.uuProgress').text(text || '');
+        $(item.row).find('.uuProgress').text(text || '');
     };
 
     Uploader.prototype.frameDown = function (e) {
@@ -231,7 +367,7 @@
 
     // A click on a file's row selects it (Ctrl toggles), a click on the frame's empty part opens the chooser.
     Uploader.prototype.frameUp = function (e) {
-        var target = $(e.target), row = target.closest('tr.uuRow'), item;
+        var target = $(e.target), row = target.closest('.uuRow'), item;
         if (target.is('input') || e.target !== this.downOn) {
             return;
         }
@@ -239,7 +375,7 @@
             item = row.data('item');
             if (!(e.ctrlKey || e.metaKey)) {
                 $.each(this.items, function (i, it) { it.selected = false; });
-                this.frame.find('tr.uuRow').removeClass('uuSelected');
+                this.frame.find('.uuRow').removeClass('uuSelected');
             }
             item.selected = !item.selected;
             row.toggleClass('uuSelected', item.selected);
@@ -324,7 +460,59 @@
         $.each(waiting, function (i, item) { item.state = 'waiting'; });
         this.run = waiting;
         this.fire('onStart', waiting);
-        this.next();
+        this.prepare(waiting, $.proxy(this.next, this));
+    };
+
+    // ResizeImages and UploadThumbnails: each image of the run is drawn smaller before it is sent, and its
+    // thumbnail joins the run right after it.
+    Uploader.prototype.prepare = function (run, done) {
+        var up = this, s = this.settings, i = 0, images = $.grep(run, function (item) {
+            return /^image\//.test(item.file.type);
+        });
+        if (!images.length || !s.ResizeImages && !s.UploadThumbnails) {
+            return done();
+        }
+        this.call('OnImagesResizeStart', images);
+        (function step() {
+            var item = images[i++];
+            if (!item) {
+                up.call('OnImagesResizeComplete', images);
+                return done();
+            }
+            up.shrink(item, run, function () {
+                up.call('OnImagesResizeProgress', item, i, images.length);
+                step();
+            });
+        })();
+    };
+
+    Uploader.prototype.shrink = function (item, run, done) {
+        var s = this.settings, img = new Image();
+        function thumbnail() {
+            if (!s.UploadThumbnails) {
+                return done();
+            }
+            drawImage(img, item.file, s.ThumbnailWidth || s.ThumbnailSize, s.ThumbnailHeight || s.ThumbnailSize,
+                s.ThumbnailResizeMode, s.ThumbnailResizeFormat, s.JpegQuality, s.ThumbnailPreserveMetadata, function (blob) {
+                    run.splice($.inArray(item, run) + 1, 0, {
+                        file: item.file, blob: blob, name: format(s.ThumbNameTemplate || THUMB_NAME, item.name),
+                        comment: item.comment, id: item.id + 't', state: 'waiting', offset: 0
+                    });
+                    done();
+                });
+        }
+        img.onerror = done;
+        img.onload = function () {
+            if (!s.ResizeImages) {
+                return thumbnail();
+            }
+            drawImage(img, item.file, s.ImageWidth || s.ImageSize, s.ImageHeight || s.ImageSize, s.ImageResizeMode,
+                s.ImageResizeFormat, s.JpegQuality, s.ImagePreserveMetadata, function (blob) {
+                    item.blob = blob;
+                    thumbnail();
+                });
+        };
+        img.src = item.url || (item.url = URL.createObjectURL(item.file));
     };
 
     Uploader.prototype.pause = function () {
