@@ -80,6 +80,55 @@ test('a cancelled upload goes on from the stored length when uploaded again', as
     assert.deepStrictEqual(fs.readFileSync(uploads('chunks', 'cancelled.bin')), data);
 });
 
+test('Overwrite starts a stored file over, AskUser asks and goes on when told to', async () => {
+    const p = await fixture(slow);
+    const questions = [];
+    p.on('dialog', d => { questions.push(d.message()); d.accept(); });
+    const data = bytes(12 * 1024, 7), sent = {};
+    for (const id of ['Over', 'Ask']) {
+        const name = id + '.bin';
+        const mine = () => chunkIds({ requests: p.requests.filter(u => u.includes('fileName=' + name)) });
+        await p.setInputFiles('#' + id + '_fileInput', { name, mimeType: 'application/octet-stream', buffer: data });
+        await p.click('#' + id + '_btnUpload');
+        await waitFor(() => mine().length >= 4);
+        await p.click('#' + id + '_btnCancel');
+        await new Promise(r => setTimeout(r, 200));
+        const before = mine().length;
+        await p.click('#' + id + '_btnUpload');
+        await waitFor(() => fs.existsSync(uploads(id.toLowerCase(), name)));
+        sent[id] = mine().slice(before);
+        assert.deepStrictEqual(fs.readFileSync(uploads(id.toLowerCase(), name)), data);
+    }
+    await p.close();
+    assert.deepStrictEqual(sent.Over, [...Array(12).keys()]);
+    assert.ok(!sent.Ask.includes(0) && sent.Ask.length < 12);
+    assert.deepStrictEqual(questions, ['Part of Ask.bin is already on the server. OK goes on from there, Cancel starts it over.']);
+});
+
+test('Auto chunks grow while fast, and a failed chunk is tried again smaller from the stored length', async () => {
+    const p = await page();
+    const sizes = [];
+    let failed = false;
+    await p.route('**/Upload.ashx*', route => {
+        const body = route.request().postDataBuffer();
+        if (body) sizes.push(body.length);
+        if (!failed && route.request().url().includes('chunkId=2')) {
+            failed = true;
+            return route.abort();
+        }
+        return route.continue();
+    });
+    await p.goto(SITE_URL + '/Default.aspx');
+    const data = bytes(700000, 8);
+    await p.setInputFiles('#UltimateUploader2_fileInput', { name: 'auto.bin', mimeType: 'application/octet-stream', buffer: data });
+    await p.click('#UltimateUploader2_btnUpload');
+    await waitFor(() => fs.existsSync(uploads('auto.bin')));
+    await p.close();
+    assert.deepStrictEqual(sizes.slice(0, 4), [65536, 131072, 262144, 131072]);
+    assert.ok(p.requests[4].includes('getUploadedFileLength=true'));
+    assert.deepStrictEqual(fs.readFileSync(uploads('auto.bin')), data);
+});
+
 test('files outside the filter, too large or too many are refused, and too few are not sent', async () => {
     const p = await fixture();
     await p.setInputFiles('#Rules_fileInput', [
@@ -139,18 +188,25 @@ test('multipart chunks carry the file field, the named fields, the custom pairs 
     assert.deepStrictEqual(fs.readFileSync(uploads('multi', 'multi.bin')), data);
 });
 
-test("Add and the frame's empty part open the chooser, and Remove drops the clicked row", async () => {
+test("Add, the frame's empty part and a drop add files, and Remove drops the clicked row", async () => {
     const p = await fixture();
     const file = name => ({ name, mimeType: 'text/plain', buffer: Buffer.from(name) });
     let [chooser] = await Promise.all([p.waitForEvent('filechooser'), p.click('#Chunks_btnAdd')]);
     await chooser.setFiles([file('r1.txt'), file('r2.txt')]);
     [chooser] = await Promise.all([p.waitForEvent('filechooser'), p.click('#Chunks_frameDiv', { position: { x: 50, y: 120 } })]);
     await chooser.setFiles([file('r3.txt')]);
+    await p.dispatchEvent('#Chunks_dropZoneDiv', 'drop', {
+        dataTransfer: await p.evaluateHandle(() => {
+            const transfer = new DataTransfer();
+            transfer.items.add(new File(['dropped'], 'r4.txt', { type: 'text/plain' }));
+            return transfer;
+        })
+    });
     await p.click('#Chunks_frameDiv tr.uuRow >> nth=1 >> td >> nth=0');
     await p.click('#Chunks_btnRemove');
     const names = await p.locator('#Chunks_frameDiv tr.uuRow td:first-child').allInnerTexts();
     const events = await p.evaluate(() => events);
     await p.close();
-    assert.deepStrictEqual(names, ['r1.txt', 'r3.txt']);
-    assert.deepStrictEqual(events, ['filesAdd', 'filesAdd', 'filesRemove']);
+    assert.deepStrictEqual(names, ['r1.txt', 'r3.txt', 'r4.txt']);
+    assert.deepStrictEqual(events, ['filesAdd', 'filesAdd', 'filesAdd', 'filesRemove']);
 });

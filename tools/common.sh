@@ -30,7 +30,10 @@ free_port() {
 serve() {
     local site="$1" port="$2" run="$3" fcgi
     fcgi="$(free_port)"
-    mkdir -p "$run/tmp"
+    mkdir -p "$run"
+    # nginx's workers write request bodies here, so it must be open to them wherever the checkout lies.
+    HOST_TEMP="$(mktemp -d)"
+    chmod 755 "$HOST_TEMP"
     cat > "$run/nginx.conf" <<CONF
 daemon off;
 pid $run/nginx.pid;
@@ -39,11 +42,11 @@ events { }
 http {
     access_log off;
     client_max_body_size 0;
-    client_body_temp_path $run/tmp/body;
-    proxy_temp_path $run/tmp/proxy;
-    fastcgi_temp_path $run/tmp/fastcgi;
-    uwsgi_temp_path $run/tmp/uwsgi;
-    scgi_temp_path $run/tmp/scgi;
+    client_body_temp_path $HOST_TEMP/body;
+    proxy_temp_path $HOST_TEMP/proxy;
+    fastcgi_temp_path $HOST_TEMP/fastcgi;
+    uwsgi_temp_path $HOST_TEMP/uwsgi;
+    scgi_temp_path $HOST_TEMP/scgi;
     server {
         listen 127.0.0.1:$port;
         location / {
@@ -75,4 +78,6 @@ stop_host() {
     [ -n "$HOST_PIDS" ] && kill $HOST_PIDS 2>/dev/null
     wait $HOST_PIDS 2>/dev/null
     HOST_PIDS=""
+    [ -n "$HOST_TEMP" ] && rm -rf "$HOST_TEMP"
+    HOST_TEMP=""
 }
