@@ -7,10 +7,9 @@ NEED_CHROMIUM=1 install_missing
 build
 RUN="$(mktemp -d)"
 mkdir -p "$RUN/site"
-cp -r "$SITE/Default.aspx" "$SITE/Web.config" "$SITE/bin" "$SITE/Scripts" "$RUN/site/"
-[ -d "$SITE/Images" ] && cp -r "$SITE/Images" "$RUN/site/"
+cp -r "$SITE/Default.aspx" "$SITE/Web.config" "$SITE/bin" "$SITE/Scripts" "$SITE/Images" "$RUN/site/"
 mkdir -p "$RUN/site/Uploads"
-[ -d "$ROOT/tests/fixtures" ] && cp -r "$ROOT/tests/fixtures" "$RUN/site/fixtures"
+cp -r "$ROOT/tests/fixtures" "$RUN/site/fixtures"
 PORT="$(free_port)"
 trap 'stop_host; rm -rf "$RUN"' EXIT
 serve "$RUN/site" "$PORT" "$RUN/host"

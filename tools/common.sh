@@ -17,7 +17,7 @@ install_missing() {
 
 build() {
     dotnet build "$ROOT/002_UploadControlForAspNetTestApp/UploadControlForAspNetTestApp.csproj" -nologo -v q || return 1
-    mkdir -p "$SITE/Scripts" "$SITE/Uploads"
+    mkdir -p "$SITE/Scripts"
     cp "$ROOT/node_modules/jquery/dist/jquery.js" "$SITE/Scripts/jquery.js"
 }
 

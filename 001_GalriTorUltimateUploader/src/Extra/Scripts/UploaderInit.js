@@ -186,6 +186,7 @@
         this.id = id;
         this.options = options || {};
         this.settings = readSettings(id);
+        this.types = filterTypes(this.settings.FileTypesFilter);
         this.texts = $.extend({}, TEXTS);
         this.items = [];
         this.run = [];
@@ -200,9 +201,9 @@
     }
 
     Uploader.prototype.build = function () {
-        var up = this, s = this.settings, types = filterTypes(s.FileTypesFilter);
+        var up = this;
         this.input = $('<input type="file" multiple="multiple" style="display:none" />')
-            .attr('id', this.id + '_fileInput').attr('accept', types.join(','))
+            .attr('id', this.id + '_fileInput').attr('accept', this.types.join(','))
             .change(function () {
                 up.add(this.files);
                 this.value = '';
@@ -247,14 +248,6 @@
         });
     };
 
-    // A global function named by a setting (OnImagesResizeStart ...), called when it exists.
-    Uploader.prototype.call = function (name) {
-        var f = window[this.settings[name]];
-        if ($.isFunction(f)) {
-            f.apply(this, Array.prototype.slice.call(arguments, 1));
-        }
-    };
-
     Uploader.prototype.buildButtons = function () {
         var up = this, s = this.settings;
         $.each(BUTTONS, function (name, method) {
@@ -275,8 +268,10 @@
         }
     };
 
+    // Calls a callback of the start-up options (onStart ...) or the global function named by a setting
+    // (OnImagesResizeStart ...), when it exists.
     Uploader.prototype.fire = function (name) {
-        var f = this.options[name];
+        var f = this.options[name] || window[this.settings[name]];
         if ($.isFunction(f)) {
             f.apply(this, Array.prototype.slice.call(arguments, 1));
         }
@@ -347,7 +342,7 @@
         return $('<img alt="" />').load(function () {
             if (!item.previewed) {
                 item.previewed = true;
-                up.call('OnPreviewLoaded', item, this);
+                up.fire('OnPreviewLoaded', item, this);
             }
         }).attr('src', item.url);
     };
@@ -395,8 +390,8 @@
     };
 
     Uploader.prototype.refusal = function (file) {
-        var s = this.settings, t = this.texts, types = filterTypes(s.FileTypesFilter);
-        if (types.length && $.inArray(extension(file.name), types) < 0) {
+        var s = this.settings, t = this.texts;
+        if (this.types.length && $.inArray(extension(file.name), this.types) < 0) {
             return format(t.FileType, file.name);
         }
         if (s.MaxFileSize > 0 && file.size > s.MaxFileSize) {
@@ -472,15 +467,15 @@
         if (!images.length || !s.ResizeImages && !s.UploadThumbnails) {
             return done();
         }
-        this.call('OnImagesResizeStart', images);
+        this.fire('OnImagesResizeStart', images);
         (function step() {
             var item = images[i++];
             if (!item) {
-                up.call('OnImagesResizeComplete', images);
+                up.fire('OnImagesResizeComplete', images);
                 return done();
             }
             up.shrink(item, run, function () {
-                up.call('OnImagesResizeProgress', item, i, images.length);
+                up.fire('OnImagesResizeProgress', item, i, images.length);
                 step();
             });
         })();
@@ -569,7 +564,7 @@
 
     // Starts files until ConcurrentUploads run, and calls onComplete once the run has none left.
     Uploader.prototype.next = function () {
-        var up = this, waiting;
+        var waiting;
         while (this.running < this.settings.ConcurrentUploads) {
             waiting = $.grep(this.run, function (item) { return item.state === 'waiting'; });
             if (!waiting.length) {
@@ -583,7 +578,7 @@
         if (!this.running && this.run.length) {
             waiting = this.run;
             this.run = [];
-            up.fire('onComplete', waiting);
+            this.fire('onComplete', waiting);
         }
     };
 
