@@ -210,3 +210,24 @@ test("Add, the frame's empty part and a drop add files, and Remove drops the cli
     assert.deepStrictEqual(names, ['r1.txt', 'r3.txt', 'r4.txt']);
     assert.deepStrictEqual(events, ['filesAdd', 'filesAdd', 'filesAdd', 'filesRemove']);
 });
+
+test('ThumbsView and GridView switch the views of Both, Clear empties the list; Grid hides all three', async () => {
+    const p = await fixture();
+    const file = name => ({ name, mimeType: 'text/plain', buffer: Buffer.from(name) });
+    await p.setInputFiles('#Views_fileInput', [file('v1.txt'), file('v2.txt')]);
+    await p.click('#Views_btnThumbsView');
+    const tiles = [await p.locator('#Views_frameDiv .uuTile').count(), await p.locator('#Views_frameDiv tr').count()];
+    await p.click('#Views_btnGridView');
+    const rows = await p.locator('#Views_frameDiv tr.uuRow').count();
+    await p.click('#Views_btnClear');
+    const left = await p.locator('#Views_frameDiv .uuRow').count();
+    const events = await p.evaluate(() => events);
+    const hidden = [];
+    for (const name of ['Clear', 'GridView', 'ThumbsView']) hidden.push(await p.isHidden('#Grid_btn' + name));
+    await p.close();
+    assert.deepStrictEqual(tiles, [2, 0]);
+    assert.strictEqual(rows, 2);
+    assert.strictEqual(left, 0);
+    assert.deepStrictEqual(events, ['removed:v1.txt,v2.txt']);
+    assert.deepStrictEqual(hidden, [true, true, true]);
+});

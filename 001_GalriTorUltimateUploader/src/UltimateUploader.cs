@@ -2130,6 +2130,9 @@ namespace GalriTor.UltimateUploader
             writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnCancel' class='CancelButton'></div>");
             writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnPause' class='PauseButton'></div>");
             writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnUpload' class='UploadButton'></div>");
+            writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnClear' class='ClearButton'></div>");
+            writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnGridView' class='GridViewButton'></div>");
+            writer.WriteLine("<div style='float: left;display:inline;' id='" + cid + "_btnThumbsView' class='ThumbsViewButton'></div>");
             writer.WriteLine("<div style='float: right;display:inline;' id='" + cid + "_btnHelp' class='HelpButton'></div></td></tr>");
             writer.WriteLine("<tr style='height:100%;'><td style='width:10px;'>&nbsp;</td>");
             // The mouse handlers call global functions whose names start with cid, so each

@@ -21,9 +21,11 @@
         ShowUploadButton: true, ShowCancelButton: true, ShowHelpButton: false,
         UploadButtonVisible: true, PauseButtonVisible: true, CancelButtonVisible: true, HelpButtonVisible: false,
         AddButtonVisible: true, RemoveButtonVisible: true, AllowFileComments: true,
+        ClearButtonVisible: true, GridViewButtonVisible: true, ThumbsViewButtonVisible: true,
         SizeColumnVisible: true, ProgressColumnVisible: true,
         AddButtonIcon: '/Images/add.png', RemoveButtonIcon: '/Images/remove.png', CancelButtonIcon: '/Images/cancel.png',
         PauseButtonIcon: '/Images/pause.png', UploadButtonIcon: '/Images/upload.png', HelpButtonIcon: '/Images/help.png',
+        ClearButtonIcon: '/Images/clear.png', GridViewButtonIcon: '/Images/gridview.png', ThumbsViewButtonIcon: '/Images/thumbsview.png',
         ResizeImages: false, ImageSize: 0, ImageWidth: 0, ImageHeight: 0, ImageResizeMode: 'Fit',
         ImageResizeFormat: 'jpeg', JpegQuality: 90, ImagePreserveMetadata: true,
         UploadThumbnails: false, ThumbnailSize: 0, ThumbnailWidth: 0, ThumbnailHeight: 0, ThumbnailResizeMode: 'Fit',
@@ -39,6 +41,7 @@
     // The widget's own texts, by name.
     var TEXTS = {
         Add: 'Add', Remove: 'Remove', Cancel: 'Cancel', Pause: 'Pause', Upload: 'Upload', Help: 'Help',
+        Clear: 'Clear', GridView: 'Grid', ThumbsView: 'Thumbnails',
         Name: 'Name', Size: 'Size', Progress: 'Progress', Comment: 'Comment',
         Done: 'Done', Paused: 'Paused', Cancelled: 'Cancelled', Failed: 'Failed',
         FileType: 'The file {0} is not of an allowed type.',
@@ -50,7 +53,10 @@
     };
 
     // Each toolbar button: the name in its id, and the method a click calls.
-    var BUTTONS = { Add: 'choose', Remove: 'remove', Cancel: 'cancel', Pause: 'pause', Upload: 'start', Help: 'help' };
+    var BUTTONS = {
+        Add: 'choose', Remove: 'remove', Cancel: 'cancel', Pause: 'pause', Upload: 'start', Help: 'help',
+        Clear: 'clear', GridView: 'showGrid', ThumbsView: 'showThumbs'
+    };
 
     // Chunk sizes in Auto mode: a chunk faster than FAST_MS doubles the next one, a failed one halves it down to
     // MIN_CHUNK, and a chunk that fails at MIN_CHUNK fails its file.
@@ -192,6 +198,7 @@
         this.run = [];
         this.running = 0;
         this.paused = false;
+        this.tiles = this.settings.AvailableView === 'Thumbnails';
         this.zone = $('#' + id + '_dropZoneDiv');
         this.frame = $('#' + id + '_frameDiv');
         window[id + '_frameDiv_Down'] = function (e) { up.frameDown(e); };
@@ -264,6 +271,9 @@
             case 'Upload': return s.UploadButtonVisible && s.ShowUploadButton;
             case 'Cancel': return s.CancelButtonVisible && s.ShowCancelButton;
             case 'Help': return s.HelpButtonVisible || s.ShowHelpButton;
+            // Only Both has two subviews to switch between.
+            case 'GridView':
+            case 'ThumbsView': return s.AvailableView === 'Both' && s[name + 'ButtonVisible'];
             default: return s[name + 'ButtonVisible'];
         }
     };
@@ -284,13 +294,14 @@
         }
     };
 
-    // The list of files in the frame: rows (Grid, Both with a small preview) or tiles (Thumbnails).
+    // The list of files in the frame: rows (Grid, Both with a small preview) or tiles (Thumbnails, or Both after
+    // ThumbsView).
     Uploader.prototype.render = function () {
         var up = this, s = this.settings, t = this.texts, table = $('<table class="uuList"></table>'), tiles;
         var head = $('<tr></tr>').append($('<th></th>').text(t.Name));
         this.frame.css('background', s.ShowBackgroundImage && !this.items.length ?
             'url("' + s.BackgroundImageUrl + '") no-repeat center' : '');
-        if (s.AvailableView === 'Thumbnails') {
+        if (this.tiles) {
             tiles = $('<div></div>');
             $.each(this.items, function (i, item) {
                 tiles.append(up.row(item, true));
@@ -420,8 +431,9 @@
         }
     };
 
-    Uploader.prototype.remove = function () {
-        var up = this, removed = $.grep(this.items, function (item) { return item.selected; });
+    // Remove drops the selected files, Clear (all) every file.
+    Uploader.prototype.remove = function (all) {
+        var up = this, removed = $.grep(this.items, function (item) { return all || item.selected; });
         if (!removed.length) {
             return;
         }
@@ -430,10 +442,24 @@
                 up.stop(item, 'cancelled');
             }
         });
-        this.items = $.grep(this.items, function (item) { return !item.selected; });
+        this.items = all ? [] : $.grep(this.items, function (item) { return !item.selected; });
         this.render();
         this.fire('onFilesRemove', removed);
         this.next();
+    };
+
+    Uploader.prototype.clear = function () {
+        this.remove(true);
+    };
+
+    Uploader.prototype.showGrid = function () {
+        this.tiles = false;
+        this.render();
+    };
+
+    Uploader.prototype.showThumbs = function () {
+        this.tiles = true;
+        this.render();
     };
 
     // Upload: resumes a paused upload, else sends every file not yet sent.
