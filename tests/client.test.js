@@ -9,6 +9,8 @@ function bytes(n, seed) {
     return b;
 }
 
+const file = name => ({ name, mimeType: 'text/plain', buffer: Buffer.from(name) });
+
 async function fixture(route) {
     const p = await page();
     if (route) await p.route('**/Upload.ashx*', route);
@@ -190,7 +192,6 @@ test('multipart chunks carry the file field, the named fields, the custom pairs 
 
 test("Add, the frame's empty part and a drop add files, and Remove drops the clicked row", async () => {
     const p = await fixture();
-    const file = name => ({ name, mimeType: 'text/plain', buffer: Buffer.from(name) });
     let [chooser] = await Promise.all([p.waitForEvent('filechooser'), p.click('#Chunks_btnAdd')]);
     await chooser.setFiles([file('r1.txt'), file('r2.txt')]);
     [chooser] = await Promise.all([p.waitForEvent('filechooser'), p.click('#Chunks_frameDiv', { position: { x: 50, y: 120 } })]);
@@ -213,7 +214,6 @@ test("Add, the frame's empty part and a drop add files, and Remove drops the cli
 
 test('ThumbsView and GridView switch the views of Both, Clear empties the list; Grid hides all three', async () => {
     const p = await fixture();
-    const file = name => ({ name, mimeType: 'text/plain', buffer: Buffer.from(name) });
     await p.setInputFiles('#Views_fileInput', [file('v1.txt'), file('v2.txt')]);
     await p.click('#Views_btnThumbsView');
     const tiles = [await p.locator('#Views_frameDiv .uuTile').count(), await p.locator('#Views_frameDiv tr').count()];
