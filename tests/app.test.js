@@ -11,6 +11,8 @@ test('a file sent in two raw chunks lands as Uploads/543/<name>', async () => {
     const reply = await send(q + '&chunkId=1&isCompleted=true', 'second');
     assert.match(reply, /^UPLOAD:COMPLETED:FileName=two\.txt;/);
     assert.strictEqual(fs.readFileSync(uploads('543', 'two.txt'), 'utf8'), 'first,second');
+    assert.match(await send('fileName=one.txt&customData=543', 'whole'), /^UPLOAD:COMPLETED:FileName=one\.txt;/);
+    assert.strictEqual(fs.readFileSync(uploads('543', 'one.txt'), 'utf8'), 'whole');
 });
 
 test('a multipart chunk is stored like a raw one', async () => {
@@ -28,6 +30,8 @@ test('the handler refuses a missing file, a tag outside Uploads and a name outsi
     const outside = '/tmp/uploader-outside-' + process.pid + '.txt';
     assert.strictEqual(await send('fileName=' + encodeURIComponent(outside) + '&clientId=app3', 'x'), '');
     assert.ok(!fs.existsSync(outside));
+    assert.strictEqual(await send('fileName=page.aspx&clientId=app3&customData=543', 'x'), 'ERR_OCCURED');
+    assert.ok(!fs.existsSync(uploads('543', 'page.aspx')) && !fs.existsSync(uploads('app3page.aspx')));
 });
 
 test('the page renders both uploaders and starts each', async () => {

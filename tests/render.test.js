@@ -24,10 +24,14 @@ test('the app page carries the tag of UltimateUploader1 only, and the zone size 
 test('a setting is written only when it differs from its default, the handler as an absolute URL', async () => {
     const text = await html('/fixtures/render.aspx');
     const plain = styleOf(text, 'Plain'), set = styleOf(text, 'Set');
-    assert.ok(!/ChunkSize|ChunkMode|UploadHandler/.test(plain));
+    assert.ok(!/ChunkSize|ChunkMode|UploadHandler|DisplayErrorMessages|PreserveMetadata|ResizeFormat/.test(plain));
     assert.ok(set.includes(';s=.ChunkSize{1024}'));
     assert.ok(set.includes(';s=.ChunkMode{Manual}'));
     assert.ok(set.includes(';s=.UploadHandler{' + SITE_URL + '/fixtures/Other.ashx}'));
+    const secure = styleOf(text, 'Secure');
+    assert.ok(secure.includes(';s=.UploadHandler{https://files.example.org/Upload.ashx}'));
+    assert.ok(secure.includes(';s=.HelpUrl{https://help.example.org/}'));
+    assert.ok(secure.includes(';s=font-size:13.3333'), 'points in pixels with a dot under a de-DE page');
 });
 
 test('the zone is clamped to at least 400 by 200', async () => {

@@ -718,9 +718,9 @@ namespace GalriTor.UltimateUploader {
             if (value.IsEmpty) return string.Empty;
             switch (value.Unit.Type) {
                 case UnitType.Pixel:
-                    return value.Unit.Value.ToString();
+                    return value.Unit.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case UnitType.Point:
-                    return (value.Unit.Value * 96 / 72).ToString();
+                    return (value.Unit.Value * 96 / 72).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 default:
                     return string.Empty;
             }

@@ -500,7 +500,7 @@ namespace GalriTor.UltimateUploader
             {
                 object o = ViewState["ImagePreserveMetadata"];
                 if (o == null)
-                    return false;
+                    return true;
                 else
                     return (bool)o;
             }
@@ -584,7 +584,7 @@ namespace GalriTor.UltimateUploader
         {
             get
             {
-                return ViewState["ImageResizeFormat"] != null ? ViewState["ImageResizeFormat"].ToString() : null;
+                return ViewState["ImageResizeFormat"] != null ? ViewState["ImageResizeFormat"].ToString() : "jpeg";
             }
             set
             {
@@ -668,7 +668,7 @@ namespace GalriTor.UltimateUploader
             {
                 object o = ViewState["ThumbnailPreserveMetadata"];
                 if (o == null)
-                    return false;
+                    return true;
                 else
                     return (bool)o;
             }
@@ -752,7 +752,7 @@ namespace GalriTor.UltimateUploader
         {
             get
             {
-                return ViewState["ThumbnailResizeFormat"] != null ? ViewState["ThumbnailResizeFormat"].ToString() : null;
+                return ViewState["ThumbnailResizeFormat"] != null ? ViewState["ThumbnailResizeFormat"].ToString() : "jpeg";
             }
             set
             {
@@ -1701,7 +1701,7 @@ namespace GalriTor.UltimateUploader
             {
                 object o = ViewState["DisplayErrorMessages"];
                 if (o == null)
-                    return false;
+                    return true;
                 else
                     return (bool)o;
             }
@@ -1983,7 +1983,7 @@ namespace GalriTor.UltimateUploader
                 throw new ApplicationException("Please specify the address of the server handler for\n receiving files of your Ultimate Uploader component.");
 
             string handler = ResolveUrl(UploadHandler);
-            if (!handler.ToLower().StartsWith("http://"))
+            if (!handler.ToLower().StartsWith("http://") && !handler.ToLower().StartsWith("https://"))
             {
                 string basePath = Page.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority;
                 if (basePath.EndsWith("/"))
@@ -1994,7 +1994,7 @@ namespace GalriTor.UltimateUploader
             // HelpUrl goes through the same steps as the handler, so a relative help page is
             // written as an absolute URL on the current host.
             string hp = ResolveUrl(HelpUrl);
-            if (!hp.ToLower().StartsWith("http://"))
+            if (!hp.ToLower().StartsWith("http://") && !hp.ToLower().StartsWith("https://"))
             {
                 string basePath = Page.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority;
                 if (basePath.EndsWith("/"))
@@ -2219,7 +2219,8 @@ namespace GalriTor.UltimateUploader
 
         /// <summary>
         /// Returns a pixel size as text, or an empty string for an empty size or any unit other
-        /// than pixels and points. Points are scaled by 96/72 and the double is printed as-is.
+        /// than pixels and points. Points are scaled by 96/72 and the double is printed with a dot
+        /// whatever the culture.
         /// Example: 12pt gives 16, 10pt gives 13.333...
         /// </summary>
         private string FontUnitToString(FontUnit fu)
@@ -2229,10 +2230,10 @@ namespace GalriTor.UltimateUploader
             switch (fu.Unit.Type)
             {
                 case UnitType.Pixel:
-                    return fu.Unit.Value.ToString();
+                    return fu.Unit.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case UnitType.Point:
                     double pts = fu.Unit.Value * 96.0d / 72.0d;
-                    return pts.ToString();
+                    return pts.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 default:
                     return string.Empty;
             }

@@ -84,7 +84,7 @@ namespace GalriTor.UltimateUploader
 
             //Define Width & Height of the image
             Unit width = (this.Control.Width == Unit.Empty) ? Unit.Pixel(200) : this.Control.Width;
-            if (width.Value < 400d)
+            if (width.Type != UnitType.Percentage && width.Value < 400d)
             {
                 width = this._uploader.Width = Unit.Pixel(400);
             }
@@ -93,7 +93,7 @@ namespace GalriTor.UltimateUploader
             if (this.Control.Height != Unit.Empty)
             {
                 Unit height = this.Control.Height;
-                if (height.Value < 200d)
+                if (height.Type != UnitType.Percentage && height.Value < 200d)
                 {
                     height = this._uploader.Height = Unit.Pixel(200);
                 }
@@ -138,7 +138,7 @@ namespace GalriTor.UltimateUploader
 
         public override void OnComponentChanged(object sender, System.ComponentModel.Design.ComponentChangedEventArgs ce)
         {
-            switch (ce.Member.Name)
+            switch (ce.Member != null ? ce.Member.Name : null)
             {
                 case "JpegQuality":
                     if ((int)ce.NewValue < 1 || (int)ce.NewValue > 100)
@@ -193,7 +193,7 @@ namespace GalriTor.UltimateUploader
                     string newThumbNameTemplate = (string)ce.NewValue;
                     if (!string.IsNullOrEmpty(newThumbNameTemplate) && !newThumbNameTemplate.Contains("{f_name}"))
                     {
-                        _uploader.ThumbNameTemplate = null;
+                        _uploader.ThumbNameTemplate = (string)ce.OldValue;
                         throw new Exception("Thumbnail name template should contain '{f_name}'!");
                     }
                     break;

@@ -59,7 +59,7 @@ namespace GalriTor.UltimateUploader
         /// <returns>The HTML markup that represents the control at design time.</returns>
         public override string GetDesignTimeHtml()
         {
-            string scriptUrl = Control.Page.ClientScript.GetWebResourceUrl(GetType(), "GalriTor.UltimateUploader.js.uploader.js");
+            string scriptUrl = Control.Page.ClientScript.GetWebResourceUrl(GetType(), "GalriTor.UltimateUploader.Extra.Scripts.UploaderInit.js");
             return GetDesignTimeHtml(scriptUrl);
         }
 
@@ -67,18 +67,18 @@ namespace GalriTor.UltimateUploader
         {
             var sb = new StringBuilder(0x400);
 
-            sb.Append("<link href='");
+            sb.Append("<script src='");
             sb.Append(HttpUtility.HtmlAttributeEncode(scriptUrl));
-            sb.Append("' rel='stylesheet' type='text/css' media='all' />");
+            sb.Append("' type='text/javascript'></script>");
 
             Unit width = Control.Width == Unit.Empty ? Unit.Pixel(200) : Control.Width;
-            if (width.Value < 400) width = Control.Width = (Unit)400;
+            if (width.Type != UnitType.Percentage && width.Value < 400) width = Control.Width = (Unit)400;
             sb.Append("<div style=\"width:" + width.ToString(CultureInfo.InvariantCulture) + ";");
 
             if (Control.Height != Unit.Empty)
             {
                 Unit height = Control.Height;
-                if (height.Value < 200)
+                if (height.Type != UnitType.Percentage && height.Value < 200)
                 {
                     height = Control.Height = (Unit)200;
                 }
@@ -127,7 +127,7 @@ namespace GalriTor.UltimateUploader
         /// </summary>
         public override void OnComponentChanged(object sender, ComponentChangedEventArgs ce)
         {
-            switch (ce.Member.Name)
+            switch (ce.Member != null ? ce.Member.Name : null)
             {
                 case "JpegQuality":
                     if ((int)ce.NewValue < 1 || (int)ce.NewValue > 100)
@@ -182,7 +182,7 @@ namespace GalriTor.UltimateUploader
                     string newValue = (string)ce.NewValue;
                     if (!string.IsNullOrEmpty(newValue) && !newValue.Contains("{0}"))
                     {
-                        Control.ThumbNameTemplate = null;
+                        Control.ThumbNameTemplate = (string)ce.OldValue;
                         throw new Exception("ThumbNameTemplate must contain {0} placeholder!");
                     }
                     break;

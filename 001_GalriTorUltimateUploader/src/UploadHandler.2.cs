@@ -61,7 +61,7 @@ namespace GalriTor.UltimateUploader
             }
 
             string sFilePath = Path.Combine(resolvedPath, fileName);
-            if (!IsInsideFolder(resolvedPath, sFilePath))
+            if (!IsInsideFolder(resolvedPath, sFilePath) || IsServerExecutable(fileName))
             {
                 return;
             }
@@ -160,6 +160,16 @@ namespace GalriTor.UltimateUploader
                 root += Path.DirectorySeparatorChar;
             }
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Whether the file name has an extension that ASP.NET or IIS runs or reads as configuration
+        /// </summary>
+        private static bool IsServerExecutable(string fileName)
+        {
+            string extension = Path.GetExtension(fileName.TrimEnd('.', ' ')).ToLowerInvariant();
+            return Array.IndexOf(new[] { ".aspx", ".ashx", ".asmx", ".ascx", ".asax", ".master", ".axd", ".svc", ".rem", ".soap",
+                ".xamlx", ".cshtml", ".vbhtml", ".config", ".asp", ".asa", ".cer", ".shtml", ".stm" }, extension) >= 0;
         }
 
         /// <summary>

@@ -13,6 +13,9 @@ namespace GalriTor.UltimateUploader
     public class UploadHandler : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
         private static readonly object locker = new object();
+        private static readonly string[] ServerExecutableExtensions = {
+            ".aspx", ".ashx", ".asmx", ".ascx", ".asax", ".master", ".axd", ".svc", ".rem", ".soap", ".xamlx",
+            ".cshtml", ".vbhtml", ".config", ".asp", ".asa", ".cer", ".shtml", ".stm" };
         private HttpContext _context;
         private string _savePath = "~/assets/UltimateUploader/Files/";
 
@@ -47,7 +50,7 @@ namespace GalriTor.UltimateUploader
             bool hasFile = !string.IsNullOrEmpty(this._context.Request.QueryString["hasFile"]) && bool.Parse(this._context.Request.QueryString["hasFile"]);
             
             var fileName = this._context.Request.QueryString["fileName"];
-            fileName = HttpUtility.UrlDecode(fileName).Replace("./", String.Empty);
+            fileName = fileName == null ? null : HttpUtility.UrlDecode(fileName).Replace("./", String.Empty);
             bool isCompleted = String.IsNullOrEmpty(this._context.Request.QueryString["isCompleted"]) || bool.Parse(this._context.Request.QueryString["isCompleted"]);
             
             bool getUploadedFileLength = !String.IsNullOrEmpty(this._context.Request.QueryString["getUploadedFileLength"]) && bool.Parse(this._context.Request.QueryString["getUploadedFileLength"]);
@@ -78,6 +81,14 @@ namespace GalriTor.UltimateUploader
             if (!IsInsideFolder(filesFolder, temporaryFilename)
                 || !IsInsideFolder(filesFolder, Path.Combine(filesFolder, fileName)))
             {
+                return;
+            }
+
+            // A file that the web server would run as code is refused.
+            if (IsServerExecutable(fileName))
+            {
+                this._context.Response.Write("ERR_OCCURED");
+                this._context.Response.Flush();
                 return;
             }
 
@@ -141,12 +152,16 @@ namespace GalriTor.UltimateUploader
 
                 if (isCompleted)
                 {
-                    if (File.Exists(Path.Combine(filesFolder, fileName)))
+                    // Without a clientId the temporary file is already the final one.
+                    if (clientId.Length > 0)
                     {
-                        File.Delete(Path.Combine(filesFolder, fileName));
-                    }
+                        if (File.Exists(Path.Combine(filesFolder, fileName)))
+                        {
+                            File.Delete(Path.Combine(filesFolder, fileName));
+                        }
 
-                    File.Move(temporaryFilename, Path.Combine(filesFolder, fileName));
+                        File.Move(temporaryFilename, Path.Combine(filesFolder, fileName));
+                    }
 
                     this._context.Response.Clear();
                     this._context.Response.Write("UPLOAD:COMPLETED:FileName=" + fileName + ";");
@@ -199,6 +214,15 @@ namespace GalriTor.UltimateUploader
                 root += Path.DirectorySeparatorChar;
             }
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Whether the file name has an extension that ASP.NET or IIS runs or reads as configuration.
+        /// </summary>
+        private static bool IsServerExecutable(string fileName)
+        {
+            string extension = Path.GetExtension(fileName.TrimEnd('.', ' ')).ToLowerInvariant();
+            return Array.IndexOf(ServerExecutableExtensions, extension) >= 0;
         }
 
         private void WriteToStream(Stream inputStream, FileStream outputStream)
