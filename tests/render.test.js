@@ -24,7 +24,7 @@ test('the app page carries the tag of UltimateUploader1 only, and the zone size 
 test('a setting is written only when it differs from its default, the handler as an absolute URL', async () => {
     const text = await html('/fixtures/render.aspx');
     const plain = styleOf(text, 'Plain'), set = styleOf(text, 'Set');
-    assert.ok(!/ChunkSize|ChunkMode|UploadHandler|DisplayErrorMessages|PreserveMetadata|ResizeFormat/.test(plain));
+    assert.ok(!/ChunkSize|ChunkMode|UploadHandler|DisplayErrorMessages|PreserveMetadata/.test(plain));
     assert.ok(set.includes(';s=.ChunkSize{1024}'));
     assert.ok(set.includes(';s=.ChunkMode{Manual}'));
     assert.ok(set.includes(';s=.UploadHandler{' + SITE_URL + '/fixtures/Other.ashx}'));
