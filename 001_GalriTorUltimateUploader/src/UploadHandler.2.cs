@@ -11,6 +11,9 @@ namespace GalriTor.UltimateUploader
     /// </summary>
     public class UploadHandler : IHttpHandler
     {
+        private static readonly string[] ServerExecutableExtensions = {
+            ".aspx", ".ashx", ".asmx", ".ascx", ".asax", ".master", ".axd", ".svc", ".rem", ".soap", ".xamlx",
+            ".cshtml", ".vbhtml", ".config", ".asp", ".asa", ".cer", ".shtml", ".stm" };
         private String _savePath = "/InvalidPath/";
 
         public event EventHandler<FileUploadedEventArgs> FileUploaded;
@@ -168,8 +171,7 @@ namespace GalriTor.UltimateUploader
         private static bool IsServerExecutable(string fileName)
         {
             string extension = Path.GetExtension(fileName.TrimEnd('.', ' ')).ToLowerInvariant();
-            return Array.IndexOf(new[] { ".aspx", ".ashx", ".asmx", ".ascx", ".asax", ".master", ".axd", ".svc", ".rem", ".soap",
-                ".xamlx", ".cshtml", ".vbhtml", ".config", ".asp", ".asa", ".cer", ".shtml", ".stm" }, extension) >= 0;
+            return Array.IndexOf(ServerExecutableExtensions, extension) >= 0;
         }
 
         /// <summary>
