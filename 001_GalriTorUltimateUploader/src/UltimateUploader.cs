@@ -50,7 +50,7 @@ namespace GalriTor.UltimateUploader
                 if (o == null)
                     return "Upload.ashx";
                 else
-                    return (string)o.ToString();
+                    return o.ToString();
             }
             set
             {
@@ -1993,14 +1993,14 @@ namespace GalriTor.UltimateUploader
             }
             // HelpUrl goes through the same steps as the handler, so a relative help page is
             // written as an absolute URL on the current host.
-            string hp = ResolveUrl(HelpUrl);
-            if (!hp.ToLower().StartsWith("http://") && !hp.ToLower().StartsWith("https://"))
+            string helpUrl = ResolveUrl(HelpUrl);
+            if (!helpUrl.ToLower().StartsWith("http://") && !helpUrl.ToLower().StartsWith("https://"))
             {
                 string basePath = Page.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority;
                 if (basePath.EndsWith("/"))
                     basePath = basePath.TrimEnd('/');
-                Uri uriHandler = new Uri(basePath + ResolveUrl(hp));
-                hp = uriHandler.AbsoluteUri;
+                Uri uriHelp = new Uri(basePath + ResolveUrl(helpUrl));
+                helpUrl = uriHelp.AbsoluteUri;
             }
             // URL of the client start-up script embedded in this assembly. The name must match the
             // embedded file's manifest name and the assembly must mark it with WebResource, or the
@@ -2022,10 +2022,10 @@ namespace GalriTor.UltimateUploader
                 ".MainTable td tr, .MainTable td th {{ padding: 0; }}",
                 width, height
                 ));
-            // val holds the default and then the current value, val1 the object passed on for
+            // val holds the default and then the current value, output the object passed on for
             // output, and copy says whether the generic entry is appended at all.
             object val = null;
-            object val1 = val;
+            object output = val;
             bool copy = true;
             // Scans every public property of the runtime type. Together with the module test
             // below, only properties declared in this assembly take part. The overrides BackColor,
@@ -2037,7 +2037,7 @@ namespace GalriTor.UltimateUploader
                 // Reset on every pass so a value or a cleared copy flag from the previous property
                 // cannot carry over into this one.
                 val = null;
-                val1 = val;
+                output = val;
                 copy = true;
 
                 // The attribute is matched by type name rather than by type, and if several
@@ -2068,7 +2068,7 @@ namespace GalriTor.UltimateUploader
                             val != null && !val.Equals(prop.GetValue(this, null)))
                         {
                             val = prop.GetValue(this, null);
-                            val1 = val;
+                            output = val;
                             if (val != null)
                             {
                                 switch (prop.PropertyType.FullName)
@@ -2090,11 +2090,11 @@ namespace GalriTor.UltimateUploader
                                     // always reach this case. An empty color maps to an empty
                                     // string and clears copy, so an unset color adds nothing.
                                     case "System.Drawing.Color":
-                                        val1 = ColorToString((Color)val);
-                                        copy = !string.IsNullOrEmpty(val1.ToString());
+                                        output = ColorToString((Color)val);
+                                        copy = !string.IsNullOrEmpty(output.ToString());
                                         break;
                                     default:
-                                        val1 = val.ToString();
+                                        output = val.ToString();
                                         break;
                                 }
                             }
@@ -2102,14 +2102,14 @@ namespace GalriTor.UltimateUploader
                             // Render. That is why those URLs must be computed before the scan
                             // starts.
                             if (prop.Name == "UploadHandler")
-                                val1 = handler;
+                                output = handler;
                             if (prop.Name == "HelpUrl")
-                                val1 = hp;
+                                output = helpUrl;
                             // Each entry starts with the ";s=" separator followed by a dot and the
                             // property name. The entries follow the fixed MainTable rules in the
                             // same style block.
                             if (copy)
-                                css.AppendFormat(";s=." + prop.Name + "{{{0}}}", val1);
+                                css.AppendFormat(";s=." + prop.Name + "{{{0}}}", output);
                         }
                 }
                 catch (Exception)
