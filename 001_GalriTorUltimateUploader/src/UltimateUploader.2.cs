@@ -135,7 +135,7 @@ namespace GalriTor.UltimateUploader {
         public override Color BackColor {
             get {
                 object value = ViewState[StringCache.k(-1932656029)];
-                // Color.Empty makes PropertyToString return an empty string, so no colour option
+                // Color.Empty makes ColorToString return an empty string, so no colour option
                 // is emitted.
                 return (value == null ? Color.Empty : (Color)value);
             }
@@ -516,26 +516,26 @@ namespace GalriTor.UltimateUploader {
 
             string uploadHandlerUrl = ResolveUrl(UploadHandler);
             if (!uploadHandlerUrl.ToLower().StartsWith(StringCache.k(-1932656614))) {
-                var protocol = Page.Request.Url.Scheme + StringCache.k(-1932656633);
-                protocol += System.Web.HttpContext.Current.Request.Url.Authority;
+                var basePath = Page.Request.Url.Scheme + StringCache.k(-1932656633);
+                basePath += System.Web.HttpContext.Current.Request.Url.Authority;
                 // The trailing slash is trimmed so that joining with the rooted path does not
                 // produce a double slash.
-                if (protocol.EndsWith(StringCache.k(-1932656591))) {
-                    protocol = protocol.TrimEnd('/');
+                if (basePath.EndsWith(StringCache.k(-1932656591))) {
+                    basePath = basePath.TrimEnd('/');
                 }
-                var url = new Uri(protocol + ResolveUrl(uploadHandlerUrl));
+                var url = new Uri(basePath + ResolveUrl(uploadHandlerUrl));
                 uploadHandlerUrl = url.AbsoluteUri;
             }
 
             // An empty HelpUrl is resolved too, but it is emitted only when HelpUrl is non-empty.
             var helpUrl = ResolveUrl(HelpUrl);
             if (!helpUrl.ToLower().StartsWith(StringCache.k(-1932656614))) {
-                var protocol = Page.Request.Url.Scheme + StringCache.k(-1932656633);
-                protocol += System.Web.HttpContext.Current.Request.Url.Authority;
-                if (protocol.EndsWith(StringCache.k(-1932656591))) {
-                    protocol = protocol.TrimEnd('/');
+                var basePath = Page.Request.Url.Scheme + StringCache.k(-1932656633);
+                basePath += System.Web.HttpContext.Current.Request.Url.Authority;
+                if (basePath.EndsWith(StringCache.k(-1932656591))) {
+                    basePath = basePath.TrimEnd('/');
                 }
-                var url = new Uri(protocol + ResolveUrl(helpUrl));
+                var url = new Uri(basePath + ResolveUrl(helpUrl));
                 helpUrl = url.AbsoluteUri;
             }
             var scriptLink = Page.ClientScript.GetWebResourceUrl(GetType(), StringCache.k(-1932656583));
@@ -543,9 +543,9 @@ namespace GalriTor.UltimateUploader {
             // numeric part is used, so a percentage unit is read as pixels.
             double height = Height.Value < 200 ? 200 : Height.Value;
             double width = Width.Value < 400 ? 400 : Width.Value;
-            string backcolorStr = PropertyToString(BackColor);
-            string forecolorStr = PropertyToString(ForeColor);
-            string fontSize = PropertyToString(Font.Size);
+            string backcolorStr = ColorToString(BackColor);
+            string forecolorStr = ColorToString(ForeColor);
+            string fontSize = FontUnitToString(Font.Size);
 
             StringBuilder initScript = new StringBuilder(
                 string.Format(StringCache.k(-1932656177), height, width));
@@ -646,7 +646,7 @@ namespace GalriTor.UltimateUploader {
 
             // The wrapper size repeats the clamped height and width used in the init script, so
             // the two stay consistent.
-            writer.WriteLine(string.Format(StringCache.k(-1932655414), StringCache.k(-1932655474), (double)height, (double)width));
+            writer.WriteLine(string.Format(StringCache.k(-1932655414), StringCache.k(-1932655474), height, width));
             writer.WriteLine(StringCache.k(-1932655429));
             writer.WriteLine(string.Format(StringCache.k(-1932655577), scriptLink));
             writer.WriteLine(string.Format(StringCache.k(-1932655154), initScript.ToString()));
@@ -705,7 +705,7 @@ namespace GalriTor.UltimateUploader {
         /// This formats R, G and B with the same format string after a prefix and ignores alpha. An
         /// empty colour gives an empty string, which suppresses the option.
         /// </summary>
-        private string PropertyToString(Color value) {
+        private string ColorToString(Color value) {
             if (value.IsEmpty) return string.Empty;
             return StringCache.k(-1932652658) + value.R.ToString(StringCache.k(-1932652618)) + value.G.ToString(StringCache.k(-1932652618)) + value.B.ToString(StringCache.k(-1932652618));
         }
@@ -714,7 +714,7 @@ namespace GalriTor.UltimateUploader {
         /// This gives a pixel number or an empty string. Points convert at 96/72, so 12pt becomes
         /// 16. Percent, em and named sizes give an empty string, and no font size is sent.
         /// </summary>
-        private string PropertyToString(FontUnit value) {
+        private string FontUnitToString(FontUnit value) {
             if (value.IsEmpty) return string.Empty;
             switch (value.Unit.Type) {
                 case UnitType.Pixel:
