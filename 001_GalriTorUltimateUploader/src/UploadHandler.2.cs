@@ -44,8 +44,8 @@ namespace GalriTor.UltimateUploader
             bool flush = string.IsNullOrEmpty(context.Request.QueryString["flush"]) || Boolean.Parse(context.Request.QueryString["flush"]);
             bool probe = !string.IsNullOrEmpty(context.Request.QueryString["probe"]) && Boolean.Parse(context.Request.QueryString["probe"]);
             long start = string.IsNullOrEmpty(context.Request.QueryString["start"]) ? 0 : long.Parse(context.Request.QueryString["start"]);
-            string extraInfo = context.Request.QueryString["extra"] != null ? HttpUtility.UrlDecode(context.Request.QueryString["extra"].ToString()) : string.Empty;
-            string siteId = context.Request.QueryString["siteId"] != null ? HttpUtility.UrlDecode(context.Request.QueryString["siteId"].ToString()) : string.Empty;
+            string extraInfo = context.Request.QueryString["extra"] != null ? HttpUtility.UrlDecode(context.Request.QueryString["extra"]) : string.Empty;
+            string siteId = context.Request.QueryString["siteId"] != null ? HttpUtility.UrlDecode(context.Request.QueryString["siteId"]) : string.Empty;
 
             if (string.IsNullOrEmpty(fileName) || string.IsNullOrEmpty(SavePath))
             {
@@ -100,7 +100,7 @@ namespace GalriTor.UltimateUploader
                     //append to current file
                     using (FileStream fs = File.Open(sFilePath, FileMode.Append))
                     {
-                        Cat(context.Request.InputStream, fs);
+                        WriteToStream(context.Request.InputStream, fs);
                         context.Response.Write(string.Format("{0}", start));
                     }
                 }
@@ -109,7 +109,7 @@ namespace GalriTor.UltimateUploader
                     //create new file
                     using (FileStream fs = File.Create(sFilePath))
                     {
-                        Cat(context.Request.InputStream, fs);
+                        WriteToStream(context.Request.InputStream, fs);
                         context.Response.Write("0");
                     }
                 }
@@ -179,7 +179,7 @@ namespace GalriTor.UltimateUploader
         /// </summary>
         /// <param name="input"></param>
         /// <param name="output"></param>
-        private void Cat(Stream input, FileStream output)
+        private void WriteToStream(Stream input, FileStream output)
         {
             byte[] buff = new byte[4096];
             int c;

@@ -43,10 +43,10 @@ namespace GalriTor.UltimateUploader
         /// <summary>
         /// Processes the HTTP request.
         /// </summary>
-        /// <param name="_context">The HTTP context.</param>
-        public void ProcessRequest(HttpContext _context)
+        /// <param name="context">The HTTP context.</param>
+        public void ProcessRequest(HttpContext context)
         {
-            this._context = _context;
+            this._context = context;
             bool hasFile = !string.IsNullOrEmpty(this._context.Request.QueryString["hasFile"]) && bool.Parse(this._context.Request.QueryString["hasFile"]);
             
             var fileName = this._context.Request.QueryString["fileName"];
@@ -55,9 +55,9 @@ namespace GalriTor.UltimateUploader
             
             bool getUploadedFileLength = !String.IsNullOrEmpty(this._context.Request.QueryString["getUploadedFileLength"]) && bool.Parse(this._context.Request.QueryString["getUploadedFileLength"]);
             long chunkId = string.IsNullOrEmpty(this._context.Request.QueryString["chunkId"]) ? 0 : Int64.Parse(this._context.Request.QueryString["chunkId"]);
-            string componentId = this._context.Request.QueryString["componentId"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["componentId"].ToString()) : "";
-            string customData = this._context.Request.QueryString["customData"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["customData"].ToString()) : "";
-            string clientId = this._context.Request.QueryString["clientId"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["clientId"].ToString()) : "";
+            string componentId = this._context.Request.QueryString["componentId"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["componentId"]) : "";
+            string customData = this._context.Request.QueryString["customData"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["customData"]) : "";
+            string clientId = this._context.Request.QueryString["clientId"] != null ? HttpUtility.UrlDecode(this._context.Request.QueryString["clientId"]) : "";
             
             if (string.IsNullOrEmpty(fileName)
                 || string.IsNullOrEmpty(this.SavePath))
@@ -71,7 +71,7 @@ namespace GalriTor.UltimateUploader
             {
                 try
                 {
-                    filesFolder = this._context.Server.MapPath(SavePath); ;
+                    filesFolder = this._context.Server.MapPath(SavePath);
                 }
                 catch { }
             }
