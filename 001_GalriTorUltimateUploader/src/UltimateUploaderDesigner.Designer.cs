@@ -112,7 +112,7 @@ namespace GalriTor.UltimateUploader
         public override void Initialize(IComponent component)
         {
             UltimateUploaderDesigner.RequireComponentType(component, typeof(UltimateUploader));
-            this._uploader = ((UltimateUploader)(component));
+            this._uploader = (UltimateUploader)component;
             base.Initialize(component);
         }
 

@@ -72,7 +72,7 @@ namespace GalriTor.UltimateUploader
             sb.Append("' type='text/javascript'></script>");
 
             Unit width = Control.Width == Unit.Empty ? Unit.Pixel(200) : Control.Width;
-            if (width.Type != UnitType.Percentage && width.Value < 400) width = Control.Width = (Unit)400;
+            if (width.Type != UnitType.Percentage && width.Value < 400) width = Control.Width = 400;
             sb.Append("<div style=\"width:" + width.ToString(CultureInfo.InvariantCulture) + ";");
 
             if (Control.Height != Unit.Empty)
@@ -80,7 +80,7 @@ namespace GalriTor.UltimateUploader
                 Unit height = Control.Height;
                 if (height.Type != UnitType.Percentage && height.Value < 200)
                 {
-                    height = Control.Height = (Unit)200;
+                    height = Control.Height = 200;
                 }
                 sb.Append("height:" + height.ToString(CultureInfo.InvariantCulture) + ";");
             }
