@@ -2022,8 +2022,8 @@ namespace GalriTor.UltimateUploader
                 ".MainTable td tr, .MainTable td th {{ padding: 0; }}",
                 width, height
                 ));
-            // val holds the default and then the current value, output the object passed on for
-            // output, and copy says whether the generic entry is appended at all.
+            // val holds the default and then the current value, output the value written into the
+            // entry, and copy says whether the generic entry is appended at all.
             object val = null;
             object output = val;
             bool copy = true;
